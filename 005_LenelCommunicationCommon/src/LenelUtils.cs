@@ -1,8 +1,8 @@
-using DorveBex.Common.CommonDefinitions;
+using static DorveBex.Common.CommonDefinitions;
 using DorveBex.Common.Commands;
 using DorveBex.Common.Data;
 using DorveBex.Common.Models;
-using DorveBex.Common.Models.Item;
+using static DorveBex.Common.Models.Item;
 
 namespace LenelCommunication.Common
 {
@@ -124,7 +124,7 @@ namespace LenelCommunication.Common
                 resultMessage = $"Can't find any item of kind '{kind}' with custom id '{lenelItemId}'";
                 return;
             }
-            AvExecuteCommand.ExecuteCommand(dbContext, item, commandName, ref resultMessage);
+            AvExecuteCommand.ExecuteCommand(dbContext, item, commandName, out resultMessage);
         }
     }
 }

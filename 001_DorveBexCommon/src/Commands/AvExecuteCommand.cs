@@ -110,9 +110,11 @@ namespace DorveBex.Common.Commands
                     item.Inhibited = true;
                     break;
                 case ZoneCommand.Isolate:
+                case ZoneCommand.Disable:
                     item.Isolated = true;
                     break;
                 case ZoneCommand.Reintegrate:
+                case ZoneCommand.Enable:
                     // Reintegrate clears both flags, undoing either inhibit or isolate.
                     item.Inhibited = item.Isolated = false;
                     break;

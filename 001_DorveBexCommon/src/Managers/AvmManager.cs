@@ -2,7 +2,7 @@ using DorveBex.Common.ACC.API;
 using DorveBex.Common.Data;
 using DorveBex.Common.License;
 using DorveBex.Common.Maps;
-using DorveBex.Common.Maps.Models.APIReference;
+using static DorveBex.Common.Maps.Models.APIReference;
 using DorveBex.Common.Models;
 
 using LorneBex;
@@ -10,7 +10,8 @@ using LorneBex;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 
-using static DorveBex.Common.Definitions;
+using static DorveBex.Common.CommonDefinitions;
+using DorveBex.Common.Definitions;
 
 namespace DorveBex.Common.Managers
 {
@@ -96,6 +97,20 @@ namespace DorveBex.Common.Managers
 
             _dbContext = new AvmDbContext(optionsBuilder.Options);
             _dbContext.Database.EnsureCreated();
+        }
+
+        /// <summary>
+        /// Clears every item's alarm at start, so no alarm from before a restart stays.
+        /// </summary>
+        private void ClearAlarms()
+        {
+            foreach (Item item in _dbContext.Items)
+            {
+                item.Alarmed = false;
+                item.AlarmConfirmed = true;
+            }
+
+            _dbContext.SaveChanges();
         }
 
         private bool CheckItemTypesCreated()
@@ -812,9 +827,11 @@ namespace DorveBex.Common.Managers
                         item.Inhibited = true;
                         break;
                     case ZoneCommand.Isolate:
+                    case ZoneCommand.Disable:
                         item.Isolated = true;
                         break;
                     case ZoneCommand.Reintegrate:
+                    case ZoneCommand.Enable:
                         item.Inhibited = item.Isolated = false;
                         break;
                 }

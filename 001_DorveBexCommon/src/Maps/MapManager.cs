@@ -1,6 +1,6 @@
 using DorveBex.Common.Maps.API;
 using DorveBex.Common.Maps.Models;
-using DorveBex.Common.Models.Item;
+using static DorveBex.Common.Models.Item;
 using System.Globalization;
 using System.Resources;
 using static DorveBex.Common.Maps.Models.APIReference;
@@ -266,7 +266,7 @@ namespace DorveBex.Common.Maps
     /// <param name="message"></param>
     /// <param name="isError"></param>
     /// <returns></returns>
-    public void AddNotification(string message, bool isError)
+    public void AddNotification(string message, bool isError = false)
     {
       var notification = new Notification();
       // Each notification gets a fresh id, even when the message repeats.

@@ -117,7 +117,8 @@ namespace DorveBex.Common.Models
             Partial,
             Inhibited,
             Isolated,
-            Disabled
+            Disabled,
+            Connection
         }
     
         /// <summary>

@@ -1,3 +1,5 @@
+using DorveBex.Common.ACC.API.Models;
+
 namespace LenelCommunication.Common.Models
 {
     /// <summary>

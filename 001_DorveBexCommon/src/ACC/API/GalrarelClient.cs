@@ -269,7 +269,7 @@ namespace DorveBex.Common.ACC.API
         /// Issues one paged search per server and camera pair, so the request count grows with
         /// servers times cameras.
         /// </summary>
-        public List<Event> GetAllCamerasTriggeredEvents(DateTime from, DateTime to, string eventTopics, CancellationToken cancellationToken)
+        public List<Event> GetAllCamerasTriggeredEvents(DateTime from, DateTime to, string eventTopics, CancellationToken cancellationToken = default)
         {
             var events = new List<Event>();
             var servers = GetServers();

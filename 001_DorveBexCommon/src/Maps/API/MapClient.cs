@@ -1,5 +1,5 @@
 using DorveBex.Common.ApiRest;
-using DorveBex.Common.Maps.Models.APIReference;
+using static DorveBex.Common.Maps.Models.APIReference;
 using System;
 using System.Collections.Generic;
 using System.Net;
