@@ -58,5 +58,28 @@ namespace Tests
             Assert.Equal("6", await peer.ReadUntilAsync("6"));
             Assert.False(host.WithDb(db => db.Items.Single(e => e.Id == zoneId).Isolated));
         }
+
+        [Fact]
+        public async Task AfterTheReceiverClosesTheLinkItReconnectsAndPushesStatuses()
+        {
+            using var peer = new LenelPeer();
+            using var host = new ProgramHost(new() { ["Socket:Port"] = peer.Port.ToString() });
+            host.WithDb(db =>
+            {
+                var area = new Item { Type = Item.ItemKind.Area, CustomId = 1, Name = "Area 1" };
+                db.Items.Add(area);
+                db.SaveChanges();
+                db.Items.Add(new Item { Type = Item.ItemKind.Zone, CustomId = 5, Name = "Zone 5", ParentId = area.Id, Status = Item.StatusType.Isolated });
+                return db.SaveChanges();
+            });
+            host.StartServer();
+
+            await peer.AcceptAsync();
+            Assert.Equal("5011 980002R57001005<cr>", await peer.ReadUntilAsync("<cr>"));
+            peer.CloseClient();
+
+            await peer.AcceptAsync();
+            Assert.Equal("5011 980002R57001005<cr>", await peer.ReadUntilAsync("<cr>"));
+        }
     }
 }

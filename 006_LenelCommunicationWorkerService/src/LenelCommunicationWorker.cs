@@ -166,13 +166,19 @@ namespace LenelCommunicationWorkerService
         private async Task ListenForMessagesAsync(CancellationToken stoppingToken)
         {
             byte[] buffer = new byte[1024];
-            // Read errors are logged and the loop continues; a zero-byte read does not end it, so
-            // it ends when Connected turns false.
+            // Read errors are logged and the loop continues. A zero-byte read means the peer has
+            // closed the link: the client is closed, which ends both loops.
             while (!stoppingToken.IsCancellationRequested && _client.Connected)
             {
                 try
                 {
                     int bytesRead = await _networkStream.ReadAsync(buffer, 0, buffer.Length, stoppingToken);
+                    if (bytesRead == 0)
+                    {
+                        _logger.LogWarning("The server closed the connection.");
+                        _client.Close();
+                        break;
+                    }
                     if (bytesRead > 0)
                     {
                         string message = Encoding.UTF8.GetString(buffer, 0, bytesRead);
