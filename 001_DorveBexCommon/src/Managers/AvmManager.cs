@@ -28,6 +28,7 @@ namespace DorveBex.Common.Managers
         private readonly ILogger<AvmManager> _logger;
         private readonly string _connectionString;
         private readonly string _webhookUrl;
+        private readonly string _mapApiUrl;
         private AvmDbContext _dbContext;
         private List<GalrarelClient> _galrarelClients;
         private MapManager _mapManager;
@@ -35,13 +36,14 @@ namespace DorveBex.Common.Managers
         private List<ItemType> _itemTypes;
 
         public AvmManager(VirtualMonitorLicenseManager licenseManager, MessagingManager messagingManager,
-            ILogger<AvmManager> logger, string connectionString, string webhookUrl)
+            ILogger<AvmManager> logger, string connectionString, string webhookUrl, string mapApiUrl)
         {
             _licenseManager = licenseManager;
             _messagingManager = messagingManager;
             _logger = logger;
             _connectionString = connectionString;
             _webhookUrl = webhookUrl;
+            _mapApiUrl = mapApiUrl;
             // The counter starts at its maximum so that the first DoWork pass runs the full check
             // cycle at once. Later passes run it again every ALARM_DISCARD_SECONDS passes, which
             // is roughly once a minute given the one-second delay between passes plus the time the
@@ -58,7 +60,8 @@ namespace DorveBex.Common.Managers
             {
                 ReloadDbContext();
 
-                _mapManager = new MapManager("http://127.0.0.1/sgsemaps/api/", "admin", "<map-api-password>");
+                _logger.LogInformation("Map service at {url}", _mapApiUrl);
+                _mapManager = new MapManager(_mapApiUrl, "admin", "<map-api-password>");
 
                 // The order matters. The item types must exist in the map and in the database
                 // first, because the commands and alarm statuses created next refer to their

@@ -16,6 +16,11 @@ namespace ZalleTix
         private readonly ILoggerFactory _loggerFactory;
         private readonly IConfiguration _configuration;
 
+        /// <summary>
+        /// The engine this worker runs; null until the worker has started.
+        /// </summary>
+        public AvmManager AvmManager { get; private set; }
+
         public Worker(VirtualMonitorLicenseManager licenseManager, MessagingManager messagingManager, ILogger<Worker> logger, ILoggerFactory loggerFactory, IConfiguration configuration)
         {
             _licenseManager = licenseManager;
@@ -44,7 +49,7 @@ namespace ZalleTix
                 uriBuilder.Scheme = Uri.UriSchemeHttp;
                 Uri httpsUri = uriBuilder.Uri;
 
-                var avmManager = new AvmManager(_licenseManager, _messagingManager, _loggerFactory.CreateLogger<AvmManager>(), _configuration.GetConnectionString("DefaultConnection"), httpsUri.ToString());
+                var avmManager = AvmManager = new AvmManager(_licenseManager, _messagingManager, _loggerFactory.CreateLogger<AvmManager>(), _configuration.GetConnectionString("DefaultConnection"), httpsUri.ToString(), _configuration["MapApi:Url"]);
                 avmManager.StartAsync(stoppingToken);
 
                 while (!stoppingToken.IsCancellationRequested)
