@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using DorveBex.Common.Data;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.EntityFrameworkCore;
@@ -59,6 +60,16 @@ namespace Tests
         {
             using var db = NewDbContext();
             return action(db);
+        }
+
+        /// <summary>
+        /// Starts a stand-in of stubs/StandIns on a free port of this machine.
+        /// </summary>
+        public static async Task<WebApplication> StartStandIn(Func<string[], WebApplication> create, params string[] args)
+        {
+            var app = create(args.Concat(new[] { "--urls", "http://127.0.0.1:0" }).ToArray());
+            await app.StartAsync();
+            return app;
         }
 
         public static async Task<bool> WaitFor(Func<bool> condition, int seconds = 20)

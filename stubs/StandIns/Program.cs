@@ -1,0 +1,6 @@
+// Stand-ins for the hosts that can't run on these machines: "map" for the map service,
+// "acc DATA.json" for an ACC video server. The address is the usual --urls setting.
+using StandIns;
+
+var app = args.FirstOrDefault() == "acc" ? AccStandIn.Create(args) : MapStandIn.Create(args);
+app.Run();
