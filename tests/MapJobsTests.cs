@@ -17,7 +17,7 @@ namespace Tests
 
         public async Task InitializeAsync()
         {
-            _map = await ProgramHost.StartStandIn(MapStandIn.Create, "map");
+            _map = await ProgramHost.StartStandIn(MapStandIn.Create);
             _mapClient = new HttpClient { BaseAddress = new Uri(_map.Urls.First() + "/sgsemaps/api/") };
             _host = new ProgramHost(new() { ["MapApi:Url"] = _mapClient.BaseAddress.ToString() });
         }

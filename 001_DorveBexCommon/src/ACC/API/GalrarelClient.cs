@@ -11,9 +11,8 @@ using System.Threading;
 namespace DorveBex.Common.ACC.API
 {
     /// <summary>
-    /// Connection state lives in static fields, so every instance shares one address, port,
-    /// credentials and session token, and the most recently constructed instance determines them
-    /// all.
+    /// One client per ACC server: each instance keeps its own address, port, credentials and
+    /// session token.
     /// </summary>
     public class GalrarelClient
     {
@@ -24,11 +23,11 @@ namespace DorveBex.Common.ACC.API
         private static string WEPUserNonce = "YOUR_INTEGRATION_NONCE";
         private static string WEPUserKey = "YOUR_INTEGRATION_KEY";
 
-        private static string WEPToken;
-        private static string? WEPIP;
-        private static int WEPPort;
-        private static string WEPUser;
-        private static string WEPPass;
+        private string WEPToken;
+        private string? WEPIP;
+        private int WEPPort;
+        private string WEPUser;
+        private string WEPPass;
         private DateTime lastTokenCreatedTime;
 
         public enum StatusType
