@@ -15,6 +15,9 @@ namespace StandIns
         public static WebApplication Create(string dataPath, string[] args)
         {
             var builder = WebApplication.CreateBuilder(args);
+            // Only the command line sets it up, not the settings of a program beside it.
+            builder.Configuration.Sources.Clear();
+            builder.Configuration.AddCommandLine(args);
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             builder.Configuration["Kestrel:Certificates:Default:Path"] ??= Path.Combine(AppContext.BaseDirectory, "standin-cert.pem");
             builder.Configuration["Kestrel:Certificates:Default:KeyPath"] ??= Path.Combine(AppContext.BaseDirectory, "standin-key.pem");

@@ -10,6 +10,9 @@ namespace StandIns
         public static WebApplication Create(string[] args)
         {
             var builder = WebApplication.CreateBuilder(args);
+            // Only the command line sets it up, not the settings of a program beside it.
+            builder.Configuration.Sources.Clear();
+            builder.Configuration.AddCommandLine(args);
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             var app = builder.Build();
             var api = app.MapGroup("/sgsemaps/api");
