@@ -161,7 +161,6 @@ namespace StandIns
                     {
                         "TRIGGER" => ("ACTIVE", "ALARM_TRIGGERED"),
                         "ACKNOWLEDGE" => ("ACKNOWLEDGED", "ALARM_ACKNOWLEDGED"),
-                        "PURGE" => ("PURGED", "ALARM_PURGED"),
                         _ => (null, null)
                     };
                     if (state == null)
