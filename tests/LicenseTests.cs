@@ -13,6 +13,7 @@ namespace Tests
             var manager = new VirtualMonitorLicenseManager(NullLogger<VirtualMonitorLicenseManager>.Instance);
             manager.Validate(typeof(ZalleTix.Worker).Assembly);
 
+            Assert.Equal(LicenseStatus.Invalid, manager.Status);
             Assert.False(manager.IsValid(out string message));
             Assert.Equal("No license is available.", message);
             Assert.False(manager.IsValidAddNewArea(0, 1, out int remaining, out _));
