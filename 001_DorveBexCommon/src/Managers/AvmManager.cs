@@ -245,7 +245,9 @@ namespace DorveBex.Common.Managers
             {
                 _logger.LogInformation("Trying to inicialize Avm Manager...");
 
-                successfullyInitialized = Init();
+                // The webhook calls CheckAnaliticsEvents on the same context from another thread,
+                // holding this instance, so a pass and an event never use the context together.
+                lock (this) successfullyInitialized = Init();
                 if (successfullyInitialized)
                 {
                     _logger.LogInformation("Success inicializing Avm Manager...");
@@ -260,7 +262,7 @@ namespace DorveBex.Common.Managers
 
             while (!cancellationToken.IsCancellationRequested)
             {
-                DoWork();
+                lock (this) DoWork();
                 await Task.Delay(TimeSpan.FromSeconds(1), cancellationToken);
                 _logger.LogInformation("Avm Manager Running...");
             }
