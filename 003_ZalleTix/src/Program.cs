@@ -22,16 +22,8 @@ var host = builder.Build();
 host.MapPost("/api/Webhook/NotifyEvent", (WebhookMessage message, Worker worker) =>
 {
     var events = message.notifications?.Select(e => e.@event).Where(e => e != null).ToList() ?? new();
-    var avmManager = worker.AvmManager;
-    if (avmManager != null)
-    {
-        // AvmManager's passes hold the instance too: they use the same database context.
-        lock (avmManager)
-        {
-            avmManager.CheckAnaliticsEvents(events.Where(e => e.type == "DEVICE_ANALYTICS_START").ToList(), true);
-            avmManager.CheckAnaliticsEvents(events.Where(e => e.type == "DEVICE_ANALYTICS_STOP").ToList(), false);
-        }
-    }
+    worker.AvmManager?.CheckAnaliticsEvents(events.Where(e => e.type == "DEVICE_ANALYTICS_START").ToList(), true);
+    worker.AvmManager?.CheckAnaliticsEvents(events.Where(e => e.type == "DEVICE_ANALYTICS_STOP").ToList(), false);
     return Results.Ok();
 });
 host.Run();

@@ -34,6 +34,7 @@ namespace DorveBex.Common.Managers
         private MapManager _mapManager;
         private int _iterationsCount, _iterationsCountMax;
         private List<ItemType> _itemTypes;
+        private object lockObject = new object();
 
         public AvmManager(VirtualMonitorLicenseManager licenseManager, MessagingManager messagingManager,
             ILogger<AvmManager> logger, string connectionString, string webhookUrl, string mapApiUrl)
@@ -245,9 +246,9 @@ namespace DorveBex.Common.Managers
             {
                 _logger.LogInformation("Trying to inicialize Avm Manager...");
 
-                // The webhook calls CheckAnaliticsEvents on the same context from another thread,
-                // holding this instance, so a pass and an event never use the context together.
-                lock (this) successfullyInitialized = Init();
+                // The webhook calls CheckAnaliticsEvents on the same context from another thread;
+                // the lock keeps a pass and an event from using the context together.
+                lock (lockObject) successfullyInitialized = Init();
                 if (successfullyInitialized)
                 {
                     _logger.LogInformation("Success inicializing Avm Manager...");
@@ -262,7 +263,7 @@ namespace DorveBex.Common.Managers
 
             while (!cancellationToken.IsCancellationRequested)
             {
-                lock (this) DoWork();
+                lock (lockObject) DoWork();
                 await Task.Delay(TimeSpan.FromSeconds(1), cancellationToken);
                 _logger.LogInformation("Avm Manager Running...");
             }
@@ -661,32 +662,35 @@ namespace DorveBex.Common.Managers
 
         public void CheckAnaliticsEvents(List<DorveBex.Common.ACC.API.Models.Event> events, bool isStartEvent)
         {
-            try
+            lock (lockObject)
             {
-                if (!events.Any())
+                try
                 {
-                    return;
-                }
-
-                foreach (DorveBex.Common.ACC.API.Models.Event triggeredEvent in events)
-                {
-                    // A zone is matched the same way it was registered: camera id plus analytic
-                    // event name. Events for unknown zones are ignored.
-                    Item? triggeredZone = _dbContext.Items.Where(e => e.Type == Item.ItemKind.Zone).FirstOrDefault(e => e.CameraId == triggeredEvent.cameraId && e.Name == triggeredEvent.analyticEventName);
-
-                    if (triggeredZone != null)
+                    if (!events.Any())
                     {
-                        // A start event sets both Alarmed and Active to true, and a stop event
-                        // sets both to false.
-                        triggeredZone.Alarmed = triggeredZone.Active = isStartEvent;
+                        return;
                     }
-                }
 
-                _dbContext.SaveChanges();
-            }
-            catch (Exception e)
-            {
-                _logger.LogError(e.ToString());
+                    foreach (DorveBex.Common.ACC.API.Models.Event triggeredEvent in events)
+                    {
+                        // A zone is matched the same way it was registered: camera id plus analytic
+                        // event name. Events for unknown zones are ignored.
+                        Item? triggeredZone = _dbContext.Items.Where(e => e.Type == Item.ItemKind.Zone).FirstOrDefault(e => e.CameraId == triggeredEvent.cameraId && e.Name == triggeredEvent.analyticEventName);
+
+                        if (triggeredZone != null)
+                        {
+                            // A start event sets both Alarmed and Active to true, and a stop event
+                            // sets both to false.
+                            triggeredZone.Alarmed = triggeredZone.Active = isStartEvent;
+                        }
+                    }
+
+                    _dbContext.SaveChanges();
+                }
+                catch (Exception e)
+                {
+                    _logger.LogError(e.ToString());
+                }
             }
         }
 
