@@ -36,9 +36,9 @@ namespace Tests
 
         /// <summary>
         /// Starts an ACC stand-in at the given address with one camera, its events of the last
-        /// day and one alarm, and stores it as a GalrarelServers row.
+        /// day and one alarm, or with none of these lists, and stores it as a GalrarelServers row.
         /// </summary>
-        private async Task<GalrarelServer> StartAcc(string ip, string name, string alarmState = "ACKNOWLEDGED")
+        private async Task<GalrarelServer> StartAcc(string ip, string name, string alarmState = "ACKNOWLEDGED", bool withLists = true)
         {
             var data = new JsonObject
             {
@@ -52,6 +52,10 @@ namespace Tests
                     new JsonObject { ["type"] = "DEVICE_ANALYTICS_START", ["cameraId"] = $"cam-{name}", ["analyticEventName"] = "Line", ["activity"] = "OBJECT_PRESENT", ["minutesAgo"] = 20 },
                     new JsonObject { ["type"] = "DEVICE_ANALYTICS_START", ["cameraId"] = $"cam-{name}", ["analyticEventName"] = "Old", ["activity"] = "OBJECT_PRESENT", ["minutesAgo"] = 2000 })
             };
+            foreach (var list in withLists ? new string[0] : new[] { "servers", "cameras", "alarms", "events" })
+            {
+                data.Remove(list);
+            }
             string path = Path.Combine(Path.GetTempPath(), $"acc-{Guid.NewGuid():N}.json");
             File.WriteAllText(path, data.ToJsonString());
             var acc = AccStandIn.Create(path, new[] { "--urls", $"https://{ip}:0" });
@@ -82,6 +86,17 @@ namespace Tests
             Assert.Equal(1, _host.WithDb(db => db.Items.Single().ActivityType));
             var alarm = _host.WithDb(db => db.GalrarelAlarms.Single());
             Assert.Equal(("alarm-A", server.Id, false), (alarm.GalrarelId, alarm.ServerId, alarm.Active));
+        }
+
+        [Fact]
+        public async Task RepliesWithoutTheirListsCountAsEmptyAndDiscoveryGoesOn()
+        {
+            var server = await StartAcc("127.0.0.1", "A", withLists: false);
+            _host.StartServer();
+
+            Assert.True(await ProgramHost.WaitFor(() => Client(server).GetWebhooks().Count == 1));
+            Assert.Empty(Zones());
+            Assert.Empty(Client(server).GetTriggeredEvents(DateTime.Now.AddDays(-1), DateTime.Now, "[\"ALARM_TRIGGERED\"]", default));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using DorveBex.Common.Commands;
 using DorveBex.Common.Models;
 using static DorveBex.Common.CommonDefinitions;
 using static DorveBex.Common.Models.Item;
@@ -52,6 +53,30 @@ namespace Tests
             Assert.Equal(StatusType.Partial, area.Status);
             Assert.Equal(AVEvent.None, avEvent);
             Assert.False(area.UpdateStatus(out avEvent));
+        }
+
+        [Fact]
+        public void PartialArmInhibitsItsActiveZonesAndArmsThem()
+        {
+            using var host = new ProgramHost();
+            host.WithDb(db =>
+            {
+                var area = new Item { Type = ItemKind.Area, Name = "Area" };
+                db.Items.Add(area);
+                db.SaveChanges();
+                var active = new Item { Type = ItemKind.Zone, Name = "Active", ParentId = area.Id, ArmOnPartialArm = true, Active = true, Status = StatusType.Active };
+                var quiet = new Item { Type = ItemKind.Zone, Name = "Quiet", ParentId = area.Id, ArmOnPartialArm = true, Status = StatusType.Normal };
+                db.Items.AddRange(active, quiet);
+                db.SaveChanges();
+
+                AvExecuteCommand.ExecuteCommand(db, area, AreaCommand.ArmPartial.ToString(), out string message);
+
+                Assert.Equal("", message);
+                Assert.True(area.PartialArmed);
+                Assert.True(active.Armed && active.Inhibited);
+                Assert.True(quiet.Armed && !quiet.Inhibited);
+                return 0;
+            });
         }
 
         [Theory]

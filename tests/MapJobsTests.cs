@@ -1,7 +1,9 @@
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
+using DorveBex.Common.Maps.API;
 using DorveBex.Common.Models;
 using Microsoft.AspNetCore.Builder;
+using static DorveBex.Common.Maps.Models.APIReference;
 using StandIns;
 
 namespace Tests
@@ -111,6 +113,56 @@ namespace Tests
 
             await Act(items[1], "Disarm");
             Assert.True(await ProgramHost.WaitFor(() => !Read(items[1].Id).Armed && !Read(items[2].Id).Armed));
+
+            // With an arm delay: a disarm during the delay stops the timed arm, and a partial arm
+            // ends partial-armed.
+            _host.WithDb(db =>
+            {
+                db.Items.Single(e => e.Id == items[1].Id).ArmDelaySeconds = 3;
+                return db.SaveChanges();
+            });
+            await Act(items[1], "ArmTimed");
+            Assert.True(await ProgramHost.WaitFor(() => Read(items[1].Id).Prearmed));
+            await Act(items[1], "Disarm");
+            Assert.True(await ProgramHost.WaitFor(() => !Read(items[1].Id).Prearmed));
+            await Task.Delay(4000);
+            Assert.False(Read(items[1].Id).Armed);
+
+            await Act(items[1], "ArmPartial");
+            Assert.True(await ProgramHost.WaitFor(() => Read(items[1].Id).PartialArmed));
+            Assert.False(Read(items[1].Id).Armed);
+        }
+
+        [Fact]
+        public async Task AFullCycleWithEveryItemAlreadyInTheMapStoresItsChanges()
+        {
+            var type = await (await _mapClient.PostAsJsonAsync("Integration/ItemType", new { name = "VPanel" })).Content.ReadFromJsonAsync<MapItemType>();
+            var mapItem = await (await _mapClient.PostAsJsonAsync("Integration/Item", new { name = "Panel", typeId = type.id })).Content.ReadFromJsonAsync<MapItem>();
+            var panel = Seed(new Item { Type = Item.ItemKind.Panel, Name = "Panel", MapItemGuid = mapItem.id })[0];
+            _host.StartServer();
+
+            Assert.True(await ProgramHost.WaitFor(() => Read(panel.Id).UpdatedInMap));
+            Assert.Equal(Item.StatusType.Disabled, Read(panel.Id).Status);
+        }
+
+        [Fact]
+        public void MapClientReadsEachReplyFromItsRouteAndAsItsType()
+        {
+            var client = new MapClient(_mapClient.BaseAddress.ToString(), "admin", "");
+            var type = client.CreateItemType(new MapItemType { name = "VZone" });
+            var menuItem = client.CreateMenuItem(new MenuItem { name = "Arm", action = "Arm" });
+
+            var menu = client.CreateItemTypeMenuItem(new ItemTypeMenuItem { itemTypeId = type.id, menuitems = new[] { new ItemTypeMenuItemChild { menuitemId = menuItem.id } } });
+            Assert.Equal(type.id, menu.itemTypeId);
+            Assert.Equal(menuItem.id, menu.menuitems.Single().menuitemId);
+
+            var levels = new[] { new AlarmStatus { name = "Normal", priority = 6, color = "Green" }, new AlarmStatus { name = "Alarm", priority = 1, color = "Red" } };
+            client.PutAlarmStatus(new ItemTypeAlarmStatus { ItemTypeId = type.id, ItemType = "VZone", StatusList = levels }, type.id);
+            Assert.Equal(new[] { "Normal", "Alarm" }, client.GetAllAlarmStatus().Select(e => e.name));
+
+            // A local time carries an offset with a sign, which reaches the map as it was sent.
+            _mapClient.PostAsJsonAsync("standin/action", new { itemId = Guid.NewGuid(), action = "Arm" }).Wait();
+            Assert.Single(client.GetPanelActions(DateTime.Now.AddMinutes(-1)));
         }
     }
 }

@@ -24,9 +24,10 @@ namespace StandIns
             var app = builder.Build();
 
             var data = JsonNode.Parse(File.ReadAllText(dataPath)).AsObject();
-            var servers = data["servers"].AsArray().Select(e => e.AsObject()).ToList();
-            var cameras = data["cameras"].AsArray().Select(e => e.AsObject()).ToList();
-            var alarms = data["alarms"].AsArray().Select(e => e.AsObject()).ToList();
+            // A list the data file leaves out is answered as null, as a server may answer.
+            var servers = data["servers"]?.AsArray().Select(e => e.AsObject()).ToList();
+            var cameras = data["cameras"]?.AsArray().Select(e => e.AsObject()).ToList();
+            var alarms = data["alarms"]?.AsArray().Select(e => e.AsObject()).ToList();
             var events = new List<JsonObject>();
             var webhooks = new List<JsonObject>();
             var sessions = new HashSet<string>();
@@ -36,7 +37,7 @@ namespace StandIns
 
             JsonObject NewEvent(string type, DateTime timestamp, string cameraId = null)
             {
-                var serverId = (string)cameras.FirstOrDefault(e => (string)e["id"] == cameraId)?["serverId"] ?? (string)servers[0]["id"];
+                var serverId = (string)cameras?.FirstOrDefault(e => (string)e["id"] == cameraId)?["serverId"] ?? (string)servers[0]["id"];
                 return new JsonObject
                 {
                     ["thisId"] = Guid.NewGuid().ToString(),
@@ -62,7 +63,7 @@ namespace StandIns
                 return (node is JsonValue value ? JsonNode.Parse((string)value) : node).AsObject();
             }
             static JsonObject Result(JsonNode result) => new() { ["status"] = "success", ["result"] = result };
-            JsonArray Array(IEnumerable<JsonObject> items) => new(items.Select(e => e.DeepClone()).ToArray());
+            JsonArray Array(IEnumerable<JsonObject> items) => items == null ? null : new(items.Select(e => e.DeepClone()).ToArray());
             JsonObject Page(List<JsonObject> found)
             {
                 string token = null;
@@ -152,7 +153,7 @@ namespace StandIns
                 var update = await Body(request);
                 lock (gate)
                 {
-                    var alarm = alarms.FirstOrDefault(e => (string)e["id"] == (string)update["id"]);
+                    var alarm = alarms?.FirstOrDefault(e => (string)e["id"] == (string)update["id"]);
                     if (alarm == null)
                     {
                         return Results.NotFound();

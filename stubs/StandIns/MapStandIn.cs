@@ -61,6 +61,7 @@ namespace StandIns
                 Console.WriteLine($"map: alarm status levels of {status["ItemType"]}: {string.Join(", ", levels ?? [])}");
                 return status;
             });
+            api.MapGet("Integration/AlarmStatus", () => alarmStatus.Values.SelectMany(e => e["StatusList"].AsArray()).DistinctBy(e => (string)e["name"]));
             api.MapGet("Integration/Item", () => { lock (gate) return items.ToList(); });
             api.MapPost("Integration/Item", (JsonObject item) => Created(items, item, "item"));
             api.MapPut("Integration/Item/{id}", (string id, JsonObject item) =>

@@ -180,6 +180,7 @@ namespace DorveBex.Common.Commands
             foreach (Item item in items)
             {
                 item.Properties[Item.PropertyKeys.LastArmCommandTime.ToString()] = DateTime.Now.ToString();
+                item.Properties[Item.PropertyKeys.LastArmCommandType.ToString()] = AreaCommand.ArmTimed.ToString();
 
                 List<Item> childrenItemList = _dbContext.Items.Where(e => e.ParentId == item.Id).ToList();
 
@@ -205,9 +206,10 @@ namespace DorveBex.Common.Commands
             message = string.Empty;
 
             item.Properties[Item.PropertyKeys.LastArmCommandTime.ToString()] = DateTime.Now.ToString();
+            item.Properties[Item.PropertyKeys.LastArmCommandType.ToString()] = AreaCommand.ArmPartial.ToString();
 
             // An item with an arm delay only becomes prearmed; its children are not armed and
-            // PartialArmed stays false.
+            // PartialArmed stays false until the delay has passed.
             if (item.ArmDelaySeconds > 0)
             {
                 item.Prearmed = true;
@@ -224,7 +226,8 @@ namespace DorveBex.Common.Commands
                 return false;
             }
 
-            // Always forced, so Active partial-arm children are inhibited instead of blocking.
+            // Active partial-arm children are inhibited, and the arm is forced, so they do not block.
+            childrenItemList.Where(e => e.Status == Item.StatusType.Active).ToList().ForEach(e => e.Inhibited = true);
             bool result = Arm(_dbContext, childrenItemList, out message, true);
 
             if (result == true)
@@ -235,15 +238,15 @@ namespace DorveBex.Common.Commands
         }
 
         /// <summary>
-        /// Clears armed and partial states and lifts every inhibit through the whole subtree;
-        /// Prearmed and Isolated are left as they are.
+        /// Clears armed, partial and prearmed states and lifts every inhibit through the whole
+        /// subtree; Isolated is left as it is.
         /// </summary>
         public static void Disarm(AvmDbContext _dbContext, List<Item> items)
         {
             foreach (Item item in items)
             {
                 List<Item> childrenItemList = _dbContext.Items.Where(e => e.ParentId == item.Id).ToList();
-                item.Armed = item.PartialArmed = false;
+                item.Armed = item.PartialArmed = item.Prearmed = false;
 
                 childrenItemList.Where(e => e.Inhibited == true).ToList().ForEach(e => e.Inhibited = false);
 

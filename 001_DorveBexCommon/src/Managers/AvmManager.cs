@@ -99,6 +99,7 @@ namespace DorveBex.Common.Managers
             DbContextOptionsBuilder<AvmDbContext> optionsBuilder = new DbContextOptionsBuilder<AvmDbContext>();
             optionsBuilder.UseSqlServer(_connectionString);
 
+            _dbContext?.Dispose();
             _dbContext = new AvmDbContext(optionsBuilder.Options);
             _dbContext.Database.EnsureCreated();
         }
@@ -564,13 +565,13 @@ namespace DorveBex.Common.Managers
                     events.AddRange(client.GetAllCamerasTriggeredEvents(fromDate, toDate, eventTopics, cancellationToken));
                 }
 
-                // Drops events at or before the cursor, so an event is not processed twice.
-                events = events.Where(e => e.timestamp > fromDate).ToList();
+                // Drops events at or before the cursor, so an event is not processed twice, and
+                // sorts the servers' events by timestamp so that the last one is the newest.
+                events = events.Where(e => e.timestamp > fromDate).OrderBy(e => e.timestamp).ToList();
 
                 if (events.Any())
                 {
-                    // The cursor is taken from the last event in the list's order. This list is
-                    // not sorted after merging the servers.
+                    // The cursor is taken from the newest event.
                     DateTime lastTimeEventTriggered = events.Last().timestamp;
                     cFLastCheck.Value = lastTimeEventTriggered.AddMilliseconds(1).ToString("yyyy-MM-dd HH:mm:ss.fff");
                     _dbContext.Update(cFLastCheck);
@@ -647,6 +648,7 @@ namespace DorveBex.Common.Managers
                         currentLastActiveStateValue = false;
                     }
 
+                    alarm.Active = currentLastActiveStateValue;
                     _dbContext.Update(alarm);
                     _dbContext.Items.Where(e => e.AssociatedAlarmId == alarm.Id).ToList().ForEach(item =>
                         {
@@ -916,6 +918,7 @@ namespace DorveBex.Common.Managers
             foreach (Item item in items)
             {
                 item.Properties[Item.PropertyKeys.LastArmCommandTime.ToString()] = DateTime.Now.ToString();
+                item.Properties[Item.PropertyKeys.LastArmCommandType.ToString()] = AreaCommand.ArmTimed.ToString();
                 List<Item> childItems = _dbContext.Items.Where(e => e.ParentId == item.Id).ToList();
 
                 if (childItems.Any(e => e.Status == Item.StatusType.Active))
@@ -945,9 +948,10 @@ namespace DorveBex.Common.Managers
             List<Item> childItems;
 
             item.Properties[Item.PropertyKeys.LastArmCommandTime.ToString()] = DateTime.Now.ToString();
+            item.Properties[Item.PropertyKeys.LastArmCommandType.ToString()] = AreaCommand.ArmPartial.ToString();
 
-            // With an arm delay, the item is only pre-armed here. UpdatePanelsStatus arms it once
-            // the delay has passed.
+            // With an arm delay, the item is only pre-armed here. UpdatePanelsStatus partial-arms it
+            // once the delay has passed.
             if (item.ArmDelaySeconds > 0)
             {
                 item.Prearmed = true;
@@ -964,6 +968,7 @@ namespace DorveBex.Common.Managers
                 return false;
             }
 
+            childItems.Where(e => e.Status == Item.StatusType.Active).ToList().ForEach(e => e.Inhibited = true);
             var success = Arm(childItems, out message, true);
             if (success)
             {
@@ -974,8 +979,8 @@ namespace DorveBex.Common.Managers
         }
 
         /// <summary>
-        /// Disarm goes down the whole tree. It clears Armed and PartialArmed and lifts any inhibits
-        /// that a forced arm set on the children.
+        /// Disarm goes down the whole tree. It clears Armed, PartialArmed and Prearmed and lifts any
+        /// inhibits that a forced arm set on the children.
         /// </summary>
         private void Disarm(List<Item> items)
         {
@@ -983,7 +988,7 @@ namespace DorveBex.Common.Managers
             {
                 List<Item> childItems = _dbContext.Items.Where(e => e.ParentId == item.Id).ToList();
 
-                item.Armed = item.PartialArmed = false;
+                item.Armed = item.PartialArmed = item.Prearmed = false;
                 // Only Inhibited is cleared; Isolated zones stay isolated.
                 childItems.Where(e => e.Inhibited).ToList().ForEach(e => e.Inhibited = false);
                 Disarm(childItems);
@@ -1039,14 +1044,21 @@ namespace DorveBex.Common.Managers
                     {
                         if (area.Prearmed)
                         {
-                            // A pre-armed area becomes armed once its delay has passed. For
-                            // example, a command at 10:00:00 with a 30-second delay arms the area
-                            // on the first pass after 10:00:30. An unparseable time keeps the area
-                            // pre-armed.
+                            // A pre-armed area becomes armed, or partial-armed after a partial arm,
+                            // once its delay has passed. For example, a command at 10:00:00 with a
+                            // 30-second delay arms the area on the first pass after 10:00:30. An
+                            // unparseable time keeps the area pre-armed.
                             if (DateTime.TryParse(area.Properties[Item.PropertyKeys.LastArmCommandTime.ToString()], out DateTime lastArmCommandTime) && lastArmCommandTime.AddSeconds(area.ArmDelaySeconds) < DateTime.Now)
                             {
                                 area.Prearmed = false;
-                                area.Armed = true;
+                                if (area.Properties.GetValueOrDefault(Item.PropertyKeys.LastArmCommandType.ToString()) == AreaCommand.ArmPartial.ToString())
+                                {
+                                    area.PartialArmed = true;
+                                }
+                                else
+                                {
+                                    area.Armed = true;
+                                }
                             }
                         }
 
@@ -1175,7 +1187,8 @@ namespace DorveBex.Common.Managers
                 }
 
                 // On full cycles, every linked item is created in the map if needed and pushed. On
-                // other passes, only changed or unsynced items are saved and pushed.
+                // other passes, only changed or unsynced items are pushed. Every pass then saves
+                // what it changed, the map's results included.
                 if (updateAllItems)
                 {
                     List<Item> itemsToUpdate = _dbContext.Items.Where(e => e.Type == Item.ItemKind.Panel || e.Type == Item.ItemKind.Area
@@ -1192,6 +1205,8 @@ namespace DorveBex.Common.Managers
                         UpdateItemsInMap(itemsToSync);
                     }
                 }
+
+                _dbContext.SaveChanges();
             }
             catch (Exception e)
             {

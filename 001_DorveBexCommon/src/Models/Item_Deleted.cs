@@ -84,8 +84,18 @@ namespace DorveBex.Common.Models
             Type = item.Type;
             Name = item.Name;
             Description = item.Description;
+            CustomKind = item.CustomKind;
+            Status = item.Status;
             ArmOnPartialArm = item.ArmOnPartialArm;
             ArmDelaySeconds = item.ArmDelaySeconds;
+            ActivityType = item.ActivityType;
+            Active = item.Active;
+            Alarmed = item.Alarmed;
+            Armed = item.Armed;
+            Prearmed = item.Prearmed;
+            PartialArmed = item.PartialArmed;
+            Inhibited = item.Inhibited;
+            Isolated = item.Isolated;
             AlarmConfirmed = item.AlarmConfirmed;
             UpdatedInMap = item.UpdatedInMap;
             // A new dictionary is built so that later edits to the live item's properties do not

@@ -169,15 +169,14 @@ namespace DorveBex.Common.ACC.API
         }
 
         /// <summary>
-        /// A response that fails to parse yields an empty list, but a parsed response with no
-        /// result yields null.
+        /// A response that fails to parse, or parses with no result, yields an empty list.
         /// </summary>
         public List<Server>? GetServers()
         {
             var response = MakeRequest(HttpMethod.Get, "server/ids");
             if (_restClient.ParseResponseBody<ServerIdsResponseData>(response, out ServerIdsResponseData? serverIdsResponseData))
             {
-                return serverIdsResponseData?.result?.servers;
+                return serverIdsResponseData?.result?.servers ?? new List<Server>();
             }
             return new List<Server>();
         }
@@ -194,7 +193,7 @@ namespace DorveBex.Common.ACC.API
             var response = MakeRequest(HttpMethod.Get, "alarms", System.Text.Json.JsonSerializer.Serialize(alarmsData));
             if (_restClient.ParseResponseBody<AlarmsResponseData>(response, out AlarmsResponseData? alarmsResponseData))
             {
-                return alarmsResponseData?.result?.alarms;
+                return alarmsResponseData?.result?.alarms ?? new List<Alarm>();
             }
             return new List<Alarm>();
         }
@@ -211,7 +210,7 @@ namespace DorveBex.Common.ACC.API
             var response = MakeRequest(HttpMethod.Get, "cameras", System.Text.Json.JsonSerializer.Serialize(camerasData));
             if (_restClient.ParseResponseBody<CamerasResponseData>(response, out CamerasResponseData? camerasResponseData))
             {
-                return camerasResponseData?.result?.cameras;
+                return camerasResponseData?.result?.cameras ?? new List<Camera>();
             }
             return new List<Camera>();
         }
@@ -243,7 +242,6 @@ namespace DorveBex.Common.ACC.API
             var events = new List<Event>();
             var servers = GetServers();
 
-            // GetServers may return null, which would throw here.
             foreach (var server in servers)
             {
                 var continuationToken = string.Empty;
@@ -313,7 +311,7 @@ namespace DorveBex.Common.ACC.API
             {
                 queryString = $"events/search" +
                 $"?queryType={QueryType.CONTINUE}" +
-                $"&token={continuationToken}";
+                $"&token={Uri.EscapeDataString(continuationToken)}";
             }
             else
             {
@@ -322,7 +320,7 @@ namespace DorveBex.Common.ACC.API
                 $"&serverId={serverId}" +
                 $"&from={from.ToString("yyyy-MM-ddTHH:mm:ss.fff")}" +
                 $"&to={to.ToString("yyyy-MM-ddTHH:mm:ss.fff")}" +
-                $"&eventTopics={eventTopics}" +
+                $"&eventTopics={Uri.EscapeDataString(eventTopics)}" +
                 (string.IsNullOrWhiteSpace(deviceId) ? "" : $"&deviceIds={deviceId}");
             }
             var response = MakeRequest(HttpMethod.Get, queryString);
@@ -351,7 +349,7 @@ namespace DorveBex.Common.ACC.API
             var response = MakeRequest(HttpMethod.Get, "webhooks", System.Text.Json.JsonSerializer.Serialize(webhookData));
             if (_restClient.ParseResponseBody<WebhooksResponseData>(response, out WebhooksResponseData? webhooksResponseData))
             {
-                return webhooksResponseData?.result?.webhooks;
+                return webhooksResponseData?.result?.webhooks ?? new List<Webhook>();
             }
             return new List<Webhook>();
         }

@@ -164,13 +164,13 @@ namespace DorveBex.Common.Maps.API
             return _restClient.ParseResponseBody(response, out itemTypeMenuItems);
         }
 
-        public MapItem CreateItemTypeMenuItem(ItemTypeMenuItem item)
+        public ItemTypeMenuItem CreateItemTypeMenuItem(ItemTypeMenuItem item)
         {
             // Creating a menu link uses PUT on the item type's id, the same route as
-            // ModifyItemTypeMenuItem. The response is parsed as a MapItem.
+            // ModifyItemTypeMenuItem.
             ResponseData response = this.MakeRequest(HttpMethod.Put, $"Integration/ItemTypeMenuItem/{item.itemTypeId}", item);
 
-            if (_restClient.ParseResponseBody(response, out MapItem returnItem))
+            if (_restClient.ParseResponseBody(response, out ItemTypeMenuItem returnItem))
             {
                 return returnItem;
             }
@@ -253,8 +253,8 @@ namespace DorveBex.Common.Maps.API
         {
             // The "o" format writes the time in round-trip ISO 8601 form, for example
             // 2024-03-05T14:07:00.0000000. A value whose Kind is Local or Utc also carries its
-            // offset.
-            ResponseData response = MakeRequest(HttpMethod.Get, $"Integration/Action?fromDate={lastActionTime:o}");
+            // offset, whose "+" is escaped so that it is not read as a space.
+            ResponseData response = MakeRequest(HttpMethod.Get, $"Integration/Action?fromDate={Uri.EscapeDataString(lastActionTime.ToString("o"))}");
 
             if (_restClient.ParseResponseBody(response, out List<ActionEvent> returnItem))
             {
@@ -266,9 +266,7 @@ namespace DorveBex.Common.Maps.API
 
         public List<AlarmStatus> GetAllAlarmStatus()
         {
-            // This reads the same "Integration/Item" route as GetItems, but parses the body as a
-            // list of AlarmStatus.
-            ResponseData response = MakeRequest(HttpMethod.Get, "Integration/Item");
+            ResponseData response = MakeRequest(HttpMethod.Get, "Integration/AlarmStatus");
 
             if (_restClient.ParseResponseBody(response, out List<AlarmStatus> returnItem))
             {
