@@ -59,10 +59,13 @@ namespace ZalleTix
                     {
                         _logger.LogInformation("Worker running at: {time}", DateTimeOffset.Now);
                     }
-                    // Cancelling during the delay throws OperationCanceledException, which the
-                    // catch below logs as an error.
+                    // Cancelling during the delay throws OperationCanceledException, which ends
+                    // the worker without an error on a normal stop.
                     await Task.Delay(1000, stoppingToken);
                 }
+            }
+            catch (OperationCanceledException) when (stoppingToken.IsCancellationRequested)
+            {
             }
             catch (Exception ex)
             {
