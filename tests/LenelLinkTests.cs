@@ -30,9 +30,16 @@ namespace Tests
             Assert.Equal("15", await peer.ReadUntilAsync("15"));
             await peer.SendAsync("5011 980002C50007000<cr>");
             Assert.Equal("15", await peer.ReadUntilAsync("15"));
+            // Digits in the command field are no command, though "0001" is C510's number.
+            await peer.SendAsync("5011 980002000101000<cr>");
+            Assert.Equal("15", await peer.ReadUntilAsync("15"));
+            Assert.True(host.WithDb(db => db.Items.Single(e => e.Id == areaId).Armed));
 
-            host.Services.GetRequiredService<MessagingManager>().Enqueue(1, 12, (int)AVEvent.Armed);
-            Assert.Equal("5011 980002E40101012<cr>", await peer.ReadUntilAsync("<cr>"));
+            // An event with no Lenel code is not sent, and the queue goes on.
+            var messagingManager = host.Services.GetRequiredService<MessagingManager>();
+            messagingManager.Enqueue(1, 12, (int)AVEvent.None);
+            messagingManager.Enqueue(1, 12, (int)AVEvent.Armed);
+            Assert.Equal("5011 980002E40101012\r", await peer.ReadUntilAsync("\r"));
         }
 
         [Fact]
@@ -75,11 +82,11 @@ namespace Tests
             host.StartServer();
 
             await peer.AcceptAsync();
-            Assert.Equal("5011 980002R57001005<cr>", await peer.ReadUntilAsync("<cr>"));
+            Assert.Equal("5011 980002R57001005\r", await peer.ReadUntilAsync("\r"));
             peer.CloseClient();
 
             await peer.AcceptAsync();
-            Assert.Equal("5011 980002R57001005<cr>", await peer.ReadUntilAsync("<cr>"));
+            Assert.Equal("5011 980002R57001005\r", await peer.ReadUntilAsync("\r"));
         }
     }
 }

@@ -40,8 +40,7 @@ namespace LenelCommunication.Common
             R570
         }
         /// <summary>
-        /// Events with no entry here are not reported; GetNotificationCode throws
-        /// KeyNotFoundException for them.
+        /// Events with no entry here are not reported; GetNotificationCode returns null for them.
         /// </summary>
         private static Dictionary<AVEvent, LenelNotification> events = new Dictionary<AVEvent, LenelNotification>()
         {
@@ -54,10 +53,10 @@ namespace LenelCommunication.Common
         };
         public static string GetNotificationCode(int eventId)
         {
-            // Any int casts to AVEvent without a check, so an undefined id only fails at the
-            // dictionary lookup.
+            // Any int casts to AVEvent without a check, so an undefined id is only found missing
+            // at the dictionary lookup.
             var eventT = (AVEvent)eventId;
-            return events[eventT].ToString();
+            return events.TryGetValue(eventT, out LenelNotification notification) ? notification.ToString() : null;
         }
 
         public static void ManageCommand(AvmDbContext dbContext, string message, out string resultMessage)
@@ -69,8 +68,8 @@ namespace LenelCommunication.Common
             string operatorCommand = message.Substring(11, 4);
             LenelCommand comandCode;
             // Enum.TryParse also accepts numeric text such as "0001" and maps it to an enum value,
-            // defined or not.
-            if (!Enum.TryParse(operatorCommand, out comandCode))
+            // defined or not, so the code must read back as the text itself.
+            if (!Enum.TryParse(operatorCommand, out comandCode) || comandCode.ToString() != operatorCommand)
             {
                 resultMessage = $"Unknown command {operatorCommand}";
                 return;

@@ -50,10 +50,15 @@ namespace LenelCommunicationWorkerService
         public void SendNotification(int areaId, int zoneId, int eventType)
         {
             var code = LenelUtils.GetNotificationCode(eventType);
+            // An event with no code is not reported.
+            if (code == null)
+            {
+                return;
+            }
             // Fixed-width frame: area is padded to two digits and zone to three, so area 7, zone
-            // 12 gives "07012" after the code. Values wider than that widen the frame rather than
-            // being cut.
-            var message = $"5011 980002{code}{areaId:00}{zoneId:000}<cr>";
+            // 12 gives "07012" after the code, and a carriage return ends it. Values wider than
+            // that widen the frame rather than being cut.
+            var message = $"5011 980002{code}{areaId:00}{zoneId:000}\r";
 
             // The returned task is not awaited, so a failed write here is not reported to the
             // caller and does not pass through _sendSemaphore.
