@@ -1,4 +1,4 @@
--- Example input for avm.db (sqlite3 003_ZalleTix/avm.db < stubs/example-items.sql, once the
+-- Example input for avm.db (sqlite3 ZalleTix/avm.db < stubs/example-items.sql, once the
 -- program has created the database): a panel, an area (Lenel area 1) and two zones (Lenel zones
 -- 1 and 2) on cameras of the ACC stand-in's example data.
 INSERT INTO Items (CustomId, Guid, MapItemGuid, ServerId, CameraId, AssociatedAlarmId, ParentId, Type, CustomKind, Name, Description, Status,

@@ -10,5 +10,5 @@ standins=stubs/StandIns/bin/Debug/net10.0/StandIns.dll
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
 dotnet "$standins" map --urls http://127.0.0.1:5090 &
 dotnet "$standins" acc "$ACC_DATA" --urls https://127.0.0.1:8443 &
-cd 003_ZalleTix
+cd ZalleTix
 SSL_CERT_FILE="$PWD/../stubs/StandIns/standin-cert.pem" dotnet run --no-build
