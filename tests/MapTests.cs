@@ -9,9 +9,10 @@ using StandIns;
 namespace Tests
 {
     /// <summary>
-    /// Jobs 1, 4 and 5 through AvmManager as Worker starts it, with the map stand-in as its peer.
+    /// Start, status and map sync, and map commands through AvmManager as Worker starts it, with
+    /// the map stand-in as its peer.
     /// </summary>
-    public sealed class MapJobsTests : IAsyncLifetime
+    public sealed class MapTests : IAsyncLifetime
     {
         private WebApplication _map;
         private HttpClient _mapClient;

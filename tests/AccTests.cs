@@ -8,10 +8,10 @@ using StandIns;
 namespace Tests
 {
     /// <summary>
-    /// Jobs 2 and 6 through AvmManager as Worker starts it, with ACC stand-ins and the map
-    /// stand-in as its peers.
+    /// ACC discovery and ACC alarm state through AvmManager as Worker starts it, with ACC stand-ins
+    /// and the map stand-in as its peers.
     /// </summary>
-    public sealed class AccJobsTests : IAsyncLifetime
+    public sealed class AccTests : IAsyncLifetime
     {
         private readonly List<WebApplication> _standIns = new();
         private HttpClient _mapClient;
