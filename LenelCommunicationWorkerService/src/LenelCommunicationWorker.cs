@@ -238,15 +238,15 @@ namespace LenelCommunicationWorkerService
                 var items = _dbContext.Items.Where(e => e.CustomId != 0);
                 foreach (var item in items)
                 {
-                    int status = (int)item.GetEvent(DorveBex.Common.Models.Item.StatusType.Connection);
+                    int status = (int)item.GetEvent(Item.StatusType.Connection);
                     // A status of 0 is not reported.
                     if (status != 0)
                     {
-                        if (item.Type == DorveBex.Common.Models.Item.ItemKind.Area)
+                        if (item.Type == Item.ItemKind.Area)
                         {
                             SendNotification(item.CustomId, 0, status);
                         }
-                        else if (item.Type == DorveBex.Common.Models.Item.ItemKind.Zone)
+                        else if (item.Type == Item.ItemKind.Zone)
                         {
                             // Zones are reported under their parent area's CustomId; a zone with
                             // no parent row found is skipped.

@@ -1,9 +1,11 @@
 using DorveBex.Common.ACC.API;
+using DorveBex.Common.ACC.API.Models;
 using DorveBex.Common.Data;
 using DorveBex.Common.License;
 using DorveBex.Common.Maps;
 using static DorveBex.Common.Maps.Models.APIReference;
 using DorveBex.Common.Models;
+using DorveBex.Common.Properties;
 
 using LorneBex;
 
@@ -357,9 +359,9 @@ namespace DorveBex.Common.Managers
             }
         }
 
-        private void CheckServerNewZones(int serverId, List<DorveBex.Common.ACC.API.Models.Event> events)
+        private void CheckServerNewZones(int serverId, List<Event> events)
         {
-            foreach (DorveBex.Common.ACC.API.Models.Event @event in events)
+            foreach (Event @event in events)
             {
                 // A zone is identified by its camera id together with the analytic event name. If
                 // that pair already exists, nothing is added.
@@ -392,15 +394,15 @@ namespace DorveBex.Common.Managers
         {
             foreach (GalrarelClient client in _galrarelClients)
             {
-                List<DorveBex.Common.ACC.API.Models.Alarm> alarms = client.GetAlarms();
+                List<Alarm> alarms = client.GetAlarms();
 
                 CheckServerNewAlarms(client.ServerId, alarms);
             }
         }
 
-        private void CheckServerNewAlarms(int serverId, List<DorveBex.Common.ACC.API.Models.Alarm> alarms)
+        private void CheckServerNewAlarms(int serverId, List<Alarm> alarms)
         {
-            foreach (DorveBex.Common.ACC.API.Models.Alarm alarm in alarms)
+            foreach (Alarm alarm in alarms)
             {
                 // Alarms are de-duplicated by GalrarelId across all servers, not per server.
                 if (!_dbContext.GalrarelAlarms.Any(e => e.GalrarelId == alarm.id))
@@ -410,14 +412,14 @@ namespace DorveBex.Common.Managers
             }
         }
 
-        private void RegisterNewAlarm(int serverId, DorveBex.Common.ACC.API.Models.Alarm alarm)
+        private void RegisterNewAlarm(int serverId, Alarm alarm)
         {
             _dbContext.GalrarelAlarms.Add(new GalrarelAlarm
             {
                 ServerId = serverId,
                 GalrarelId = alarm.id,
                 Name = alarm.name,
-                Active = alarm.state == DorveBex.Common.ACC.API.Models.Alarm.AlarmState.ACTIVE.ToString()
+                Active = alarm.state == Alarm.AlarmState.ACTIVE.ToString()
             });
 
             _dbContext.SaveChanges();
@@ -429,20 +431,20 @@ namespace DorveBex.Common.Managers
             {
                 // An existing webhook is recognised by URL alone and is left untouched, so its
                 // token and topics are not refreshed.
-                DorveBex.Common.ACC.API.Models.Webhook? webhook = client.GetWebhooks().FirstOrDefault(w => w.url == _webhookUrl);
+                Webhook? webhook = client.GetWebhooks().FirstOrDefault(w => w.url == _webhookUrl);
 
                 if (webhook == null)
                 {
-                    webhook = new DorveBex.Common.ACC.API.Models.Webhook()
+                    webhook = new Webhook()
                     {
                         url = _webhookUrl,
-                        heartbeat = new DorveBex.Common.ACC.API.Models.Heartbeat
+                        heartbeat = new Heartbeat
                         {
                             enable = true,
                             frequencyMs = 60000
                         },
                         authenticationToken = GenerateAuthenticationToken(),
-                        eventTopics = new DorveBex.Common.ACC.API.Models.EventTopics
+                        eventTopics = new EventTopics
                         {
                             whitelist = new List<string>
                             {
@@ -469,11 +471,11 @@ namespace DorveBex.Common.Managers
             }
         }
 
-        private List<DorveBex.Common.ACC.API.Models.Event> GetAllAlarmEvents()
+        private List<Event> GetAllAlarmEvents()
         {
-            var alarmEvents = new List<DorveBex.Common.ACC.API.Models.Event>();
+            var alarmEvents = new List<Event>();
 
-            var cfgKey = DorveBex.Common.Models.ConfigurationKey.LastTimeAlarmEventsChecked.ToString();
+            var cfgKey = ConfigurationKey.LastTimeAlarmEventsChecked.ToString();
 
             try
             {
@@ -502,7 +504,7 @@ namespace DorveBex.Common.Managers
 
                 var eventTopics = "[\"ALARM_TRIGGERED\", \"ALARM_ACKNOWLEDGED\", \"ALARM_PURGED\"]";
                 var cancellationToken = new CancellationToken();
-                foreach (DorveBex.Common.ACC.API.GalrarelClient client in _galrarelClients)
+                foreach (GalrarelClient client in _galrarelClients)
                 {
                     // The upper bound is two hours past local now, which takes in events whose
                     // timestamps fall later than the local clock.
@@ -533,16 +535,16 @@ namespace DorveBex.Common.Managers
             return alarmEvents!;
         }
 
-        private List<DorveBex.Common.ACC.API.Models.Event> GetAllCamerasEvents(string eventTopics)
+        private List<Event> GetAllCamerasEvents(string eventTopics)
         {
-            var events = new List<DorveBex.Common.ACC.API.Models.Event>();
+            var events = new List<Event>();
 
             try
             {
                 DateTime toDate = DateTime.Now;
                 DateTime fromDate = toDate.AddDays(-1);
 
-                ConfigurationField? cFLastCheck = _dbContext.ConfigurationFields.Where(e => e.Key == DorveBex.Common.Models.ConfigurationKey.LastTimeTriggeredAnalitycsEventsChecked.ToString()).FirstOrDefault();
+                ConfigurationField? cFLastCheck = _dbContext.ConfigurationFields.Where(e => e.Key == ConfigurationKey.LastTimeTriggeredAnalitycsEventsChecked.ToString()).FirstOrDefault();
                 if (cFLastCheck != null)
                 {
                     // As with the alarm cursor, unparseable text gives DateTime.MinValue here.
@@ -552,7 +554,7 @@ namespace DorveBex.Common.Managers
                 {
                     cFLastCheck = new ConfigurationField
                     {
-                        Key = DorveBex.Common.Models.ConfigurationKey.LastTimeTriggeredAnalitycsEventsChecked.ToString(),
+                        Key = ConfigurationKey.LastTimeTriggeredAnalitycsEventsChecked.ToString(),
                         Value = toDate.ToString()
                     };
                     _dbContext.ConfigurationFields.Add(cFLastCheck);
@@ -560,7 +562,7 @@ namespace DorveBex.Common.Managers
                 }
 
                 var cancellationToken = new CancellationToken();
-                foreach (DorveBex.Common.ACC.API.GalrarelClient client in _galrarelClients)
+                foreach (GalrarelClient client in _galrarelClients)
                 {
                     events.AddRange(client.GetAllCamerasTriggeredEvents(fromDate, toDate, eventTopics, cancellationToken));
                 }
@@ -589,8 +591,8 @@ namespace DorveBex.Common.Managers
 
         public void CheckAlarmsStatus()
         {
-            var avalarms = new List<DorveBex.Common.ACC.API.Models.Alarm>();
-            foreach (DorveBex.Common.ACC.API.GalrarelClient client in _galrarelClients)
+            var avalarms = new List<Alarm>();
+            foreach (GalrarelClient client in _galrarelClients)
             {
                 var client_avalarms = client!.GetAlarms();
                 if (client_avalarms != null)
@@ -599,17 +601,17 @@ namespace DorveBex.Common.Managers
                 }
             }
 
-            foreach (DorveBex.Common.Models.GalrarelAlarm alarm in _dbContext.GalrarelAlarms)
+            foreach (GalrarelAlarm alarm in _dbContext.GalrarelAlarms)
             {
-                IEnumerable<DorveBex.Common.Models.Item> items = _dbContext.Items.Where(e => e.AssociatedAlarmId == alarm.Id);
+                IEnumerable<Item> items = _dbContext.Items.Where(e => e.AssociatedAlarmId == alarm.Id);
                 if (items.Any())
                 {
                     var avAlarm = avalarms.FirstOrDefault(e => e.id == alarm.GalrarelId);
                     // An alarm that no server returns counts as inactive, so its items are then
                     // marked confirmed.
-                    var currentLastActiveStateValue = avAlarm?.state == DorveBex.Common.ACC.API.Models.Alarm.AlarmState.ACTIVE.ToString();
+                    var currentLastActiveStateValue = avAlarm?.state == Alarm.AlarmState.ACTIVE.ToString();
 
-                    foreach (DorveBex.Common.Models.Item item in items)
+                    foreach (Item item in items)
                     {
                         // Every linked item is marked as not updated in the map, so the next
                         // UpdatePanelsStatus pass pushes it again.
@@ -627,7 +629,7 @@ namespace DorveBex.Common.Managers
         {
             var events = GetAllAlarmEvents();
 
-            foreach (DorveBex.Common.Models.GalrarelAlarm alarm in _dbContext.GalrarelAlarms)
+            foreach (GalrarelAlarm alarm in _dbContext.GalrarelAlarms)
             {
                 var alarmLastEvent = (events
                     .Where(e => e.alarmId == alarm.GalrarelId))
@@ -662,7 +664,7 @@ namespace DorveBex.Common.Managers
             _dbContext.SaveChanges();
         }
 
-        public void CheckAnaliticsEvents(List<DorveBex.Common.ACC.API.Models.Event> events, bool isStartEvent)
+        public void CheckAnaliticsEvents(List<Event> events, bool isStartEvent)
         {
             lock (lockObject)
             {
@@ -673,7 +675,7 @@ namespace DorveBex.Common.Managers
                         return;
                     }
 
-                    foreach (DorveBex.Common.ACC.API.Models.Event triggeredEvent in events)
+                    foreach (Event triggeredEvent in events)
                     {
                         // A zone is matched the same way it was registered: camera id plus analytic
                         // event name. Events for unknown zones are ignored.
@@ -701,7 +703,7 @@ namespace DorveBex.Common.Managers
             DateTime toDate = DateTime.Now;
             DateTime fromDate = toDate.AddDays(-1);
 
-            ConfigurationField? cFLastCheckTriggeredCommands = _dbContext.ConfigurationFields.Where(e => e.Key == DorveBex.Common.Models.ConfigurationKey.LastTimeTriggeredCommandsChecked.ToString()).FirstOrDefault();
+            ConfigurationField? cFLastCheckTriggeredCommands = _dbContext.ConfigurationFields.Where(e => e.Key == ConfigurationKey.LastTimeTriggeredCommandsChecked.ToString()).FirstOrDefault();
             if (cFLastCheckTriggeredCommands != null)
             {
                 DateTime.TryParse(cFLastCheckTriggeredCommands.Value, out fromDate);
@@ -714,7 +716,7 @@ namespace DorveBex.Common.Managers
             {
                 _dbContext.ConfigurationFields.Add(new ConfigurationField
                 {
-                    Key = DorveBex.Common.Models.ConfigurationKey.LastTimeTriggeredCommandsChecked.ToString(),
+                    Key = ConfigurationKey.LastTimeTriggeredCommandsChecked.ToString(),
                     Value = toDate.ToString()
                 });
             }
@@ -887,7 +889,7 @@ namespace DorveBex.Common.Managers
                     }
                     else
                     {
-                        message = DorveBex.Common.Properties.UIMessagesAndLabels.MSG_ACTIVE_ZONE;
+                        message = UIMessagesAndLabels.MSG_ACTIVE_ZONE;
                         return false;
                     }
                 }
@@ -923,7 +925,7 @@ namespace DorveBex.Common.Managers
 
                 if (childItems.Any(e => e.Status == Item.StatusType.Active))
                 {
-                    message = DorveBex.Common.Properties.UIMessagesAndLabels.MSG_ACTIVE_ZONE;
+                    message = UIMessagesAndLabels.MSG_ACTIVE_ZONE;
                     return false;
                 }
 
@@ -964,7 +966,7 @@ namespace DorveBex.Common.Managers
 
             if (!childItems.Any())
             {
-                message = DorveBex.Common.Properties.UIMessagesAndLabels.MSG_ARM_PARTIAL_NO_ITEMS;
+                message = UIMessagesAndLabels.MSG_ARM_PARTIAL_NO_ITEMS;
                 return false;
             }
 
@@ -1346,7 +1348,7 @@ namespace DorveBex.Common.Managers
             try
             {
                 var resourceName = $"Icon_{itemType}_{status}";
-                var iconBytes = (byte[])DorveBex.Common.Properties.Resources.ResourceManager.GetObject(resourceName)!;
+                var iconBytes = (byte[])Resources.ResourceManager.GetObject(resourceName)!;
                 if (iconBytes == null)
                 {
                     throw new Exception("Ícono no encontrado en los recursos.");

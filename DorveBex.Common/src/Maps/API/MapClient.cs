@@ -92,7 +92,7 @@ namespace DorveBex.Common.Maps.API
         /// Returns only the HTTP status code and never reads the body. Callers check for success
         /// themselves.
         /// </summary>
-        public System.Net.HttpStatusCode DeleteItemType(string id)
+        public HttpStatusCode DeleteItemType(string id)
         {
             var response = MakeRequest(HttpMethod.Delete, $"Integration/ItemType/{id}").Message.StatusCode;
 
@@ -151,7 +151,7 @@ namespace DorveBex.Common.Maps.API
             return null;
         }
 
-        public System.Net.HttpStatusCode DeleteItem(string id)
+        public HttpStatusCode DeleteItem(string id)
         {
             var response = MakeRequest(HttpMethod.Delete, $"Integration/Item/{id}").Message.StatusCode;
 
@@ -196,7 +196,7 @@ namespace DorveBex.Common.Maps.API
         /// The link is removed by item type id, so every menu link for that type goes through this
         /// route.
         /// </summary>
-        public System.Net.HttpStatusCode DeleteItemTypeMenuItem(string itemTypeId)
+        public HttpStatusCode DeleteItemTypeMenuItem(string itemTypeId)
         {
             var response = MakeRequest(HttpMethod.Delete, $"Integration/ItemTypeMenuItem/{itemTypeId}").Message.StatusCode;
 
@@ -242,7 +242,7 @@ namespace DorveBex.Common.Maps.API
             return null;
         }
 
-        public System.Net.HttpStatusCode DeleteMenuItem(string id)
+        public HttpStatusCode DeleteMenuItem(string id)
         {
             var response = MakeRequest(HttpMethod.Delete, $"Integration/MenuItem/{id}").Message.StatusCode;
 
