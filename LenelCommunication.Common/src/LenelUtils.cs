@@ -75,9 +75,9 @@ namespace LenelCommunication.Common
                 return;
             }
             string commandName = string.Empty;
-            // Stays 0 when the parsed value matches no case, which then takes the zone branch
-            // below.
-            ItemKind kind = 0;
+            // Stays Unknown when the parsed value matches no case, which then takes the zone
+            // branch below.
+            ItemKind kind = ItemKind.Unknown;
             switch (comandCode)
             {
                 case LenelCommand.C500:

@@ -49,8 +49,8 @@ namespace ZalleTix
                 uriBuilder.Scheme = Uri.UriSchemeHttp;
                 Uri httpsUri = uriBuilder.Uri;
 
-                var avmManager = AvmManager = new AvmManager(_licenseManager, _messagingManager, _loggerFactory.CreateLogger<AvmManager>(), _configuration.GetConnectionString("DefaultConnection"), httpsUri.ToString(), _configuration["MapApi:Url"]);
-                avmManager.StartAsync(stoppingToken);
+                AvmManager = new AvmManager(_licenseManager, _messagingManager, _loggerFactory.CreateLogger<AvmManager>(), _configuration.GetConnectionString("DefaultConnection"), httpsUri.ToString(), _configuration["MapApi:Url"]);
+                AvmManager.StartAsync(stoppingToken);
 
                 while (!stoppingToken.IsCancellationRequested)
                 {

@@ -376,7 +376,7 @@ namespace DorveBex.Common.Managers
         {
             // If the activity text does not parse, activityType stays at the enum's default value
             // and the zone is still registered.
-            bool success = Enum.TryParse(eventActivity, out ActivityTypes activityType);
+            Enum.TryParse(eventActivity, out ActivityTypes activityType);
 
             _dbContext.Items.Add(new Item
             {
@@ -532,7 +532,7 @@ namespace DorveBex.Common.Managers
                 _logger.LogError(e.ToString());
             }
 
-            return alarmEvents!;
+            return alarmEvents;
         }
 
         private List<Event> GetAllCamerasEvents(string eventTopics)
@@ -586,7 +586,7 @@ namespace DorveBex.Common.Managers
                 _logger.LogError(e.ToString());
             }
 
-            return events!;
+            return events;
         }
 
         public void CheckAlarmsStatus()
@@ -594,7 +594,7 @@ namespace DorveBex.Common.Managers
             var avalarms = new List<Alarm>();
             foreach (GalrarelClient client in _galrarelClients)
             {
-                var client_avalarms = client!.GetAlarms();
+                var client_avalarms = client.GetAlarms();
                 if (client_avalarms != null)
                 {
                     avalarms.AddRange(client_avalarms);
@@ -726,7 +726,6 @@ namespace DorveBex.Common.Managers
             // The map is queried in UTC, while the cursor is stored in local time.
             var triggeredCommands = _mapManager.GetPanelActions(fromDate.ToUniversalTime());
 
-            var hasChanges = false;
             foreach (KeyValuePair<Guid, string> triggeredCommand in triggeredCommands)
             {
                 Item? itemWithTrigger = _dbContext.Items.Where(e => e.MapItemGuid == triggeredCommand.Key).FirstOrDefault();
@@ -750,11 +749,6 @@ namespace DorveBex.Common.Managers
                         }
                     }
                 }
-            }
-
-            if (hasChanges)
-            {
-                _dbContext.SaveChanges();
             }
         }
 
@@ -1348,7 +1342,7 @@ namespace DorveBex.Common.Managers
             try
             {
                 var resourceName = $"Icon_{itemType}_{status}";
-                var iconBytes = (byte[])Resources.ResourceManager.GetObject(resourceName)!;
+                var iconBytes = (byte[])Resources.ResourceManager.GetObject(resourceName);
                 if (iconBytes == null)
                 {
                     throw new Exception("Ícono no encontrado en los recursos.");

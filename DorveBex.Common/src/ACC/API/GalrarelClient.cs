@@ -410,8 +410,7 @@ namespace DorveBex.Common.ACC.API
                     headerData.Add(header.Key, header.Value);
                 }
             }
-            var response = _restClient.Request<string>(method, url, data, headerData);
-            return response;
+            return _restClient.Request<string>(method, url, data, headerData);
         }
     }
 }

@@ -94,9 +94,7 @@ namespace DorveBex.Common.Maps.API
         /// </summary>
         public HttpStatusCode DeleteItemType(string id)
         {
-            var response = MakeRequest(HttpMethod.Delete, $"Integration/ItemType/{id}").Message.StatusCode;
-
-            return response;
+            return MakeRequest(HttpMethod.Delete, $"Integration/ItemType/{id}").Message.StatusCode;
         }
 
         /// <summary>
@@ -153,9 +151,7 @@ namespace DorveBex.Common.Maps.API
 
         public HttpStatusCode DeleteItem(string id)
         {
-            var response = MakeRequest(HttpMethod.Delete, $"Integration/Item/{id}").Message.StatusCode;
-
-            return response;
+            return MakeRequest(HttpMethod.Delete, $"Integration/Item/{id}").Message.StatusCode;
         }
 
         public bool GetItemTypeMenuItem(out List<ItemTypeMenuItem> itemTypeMenuItems)
@@ -198,9 +194,7 @@ namespace DorveBex.Common.Maps.API
         /// </summary>
         public HttpStatusCode DeleteItemTypeMenuItem(string itemTypeId)
         {
-            var response = MakeRequest(HttpMethod.Delete, $"Integration/ItemTypeMenuItem/{itemTypeId}").Message.StatusCode;
-
-            return response;
+            return MakeRequest(HttpMethod.Delete, $"Integration/ItemTypeMenuItem/{itemTypeId}").Message.StatusCode;
         }
 
         public List<MenuItem> GetMenuItems()
@@ -244,9 +238,7 @@ namespace DorveBex.Common.Maps.API
 
         public HttpStatusCode DeleteMenuItem(string id)
         {
-            var response = MakeRequest(HttpMethod.Delete, $"Integration/MenuItem/{id}").Message.StatusCode;
-
-            return response;
+            return MakeRequest(HttpMethod.Delete, $"Integration/MenuItem/{id}").Message.StatusCode;
         }
 
         public List<ActionEvent> GetPanelActions(DateTime lastActionTime)
