@@ -55,8 +55,8 @@ namespace LenelCommunication.Common
         {
             // Any int casts to AVEvent without a check, so an undefined id is only found missing
             // at the dictionary lookup.
-            var eventT = (AVEvent)eventId;
-            return events.TryGetValue(eventT, out LenelNotification notification) ? notification.ToString() : null;
+            var avEvent = (AVEvent)eventId;
+            return events.TryGetValue(avEvent, out LenelNotification notification) ? notification.ToString() : null;
         }
 
         public static void ManageCommand(AvmDbContext dbContext, string message, out string resultMessage)
@@ -66,10 +66,10 @@ namespace LenelCommunication.Common
             // Characters 11 to 14 carry the command code, e.g. "C500". A message shorter than 15
             // characters throws ArgumentOutOfRangeException.
             string operatorCommand = message.Substring(11, 4);
-            LenelCommand comandCode;
+            LenelCommand commandCode;
             // Enum.TryParse also accepts numeric text such as "0001" and maps it to an enum value,
             // defined or not, so the code must read back as the text itself.
-            if (!Enum.TryParse(operatorCommand, out comandCode) || comandCode.ToString() != operatorCommand)
+            if (!Enum.TryParse(operatorCommand, out commandCode) || commandCode.ToString() != operatorCommand)
             {
                 resultMessage = $"Unknown command {operatorCommand}";
                 return;
@@ -78,7 +78,7 @@ namespace LenelCommunication.Common
             // Stays Unknown when the parsed value matches no case, which then takes the zone
             // branch below.
             ItemKind kind = ItemKind.Unknown;
-            switch (comandCode)
+            switch (commandCode)
             {
                 case LenelCommand.C500:
                     commandName = AreaCommand.Arm.ToString();

@@ -233,9 +233,9 @@ namespace LenelCommunicationWorkerService
         {
             using (var scope = _serviceProvider.CreateScope())
             {
-                var _dbContext = scope.ServiceProvider.GetRequiredService<AvmDbContext>();
+                var dbContext = scope.ServiceProvider.GetRequiredService<AvmDbContext>();
                 // Items with CustomId 0 have no outward id and are skipped.
-                var items = _dbContext.Items.Where(e => e.CustomId != 0);
+                var items = dbContext.Items.Where(e => e.CustomId != 0);
                 foreach (var item in items)
                 {
                     int status = (int)item.GetEvent(Item.StatusType.Connection);
@@ -250,7 +250,7 @@ namespace LenelCommunicationWorkerService
                         {
                             // Zones are reported under their parent area's CustomId; a zone with
                             // no parent row found is skipped.
-                            var area = _dbContext.Items.FirstOrDefault(e => e.Id == item.ParentId);
+                            var area = dbContext.Items.FirstOrDefault(e => e.Id == item.ParentId);
                             if (area != null)
                             {
                                 SendNotification(area.CustomId, item.CustomId, status);

@@ -47,9 +47,9 @@ namespace ZalleTix
                 uriBuilder.Path = "/api/Webhook/NotifyEvent";
                 // The scheme is always set to http, whatever the configured address used.
                 uriBuilder.Scheme = Uri.UriSchemeHttp;
-                Uri httpsUri = uriBuilder.Uri;
+                Uri webhookUri = uriBuilder.Uri;
 
-                AvmManager = new AvmManager(_licenseManager, _messagingManager, _loggerFactory.CreateLogger<AvmManager>(), _configuration.GetConnectionString("DefaultConnection"), httpsUri.ToString(), _configuration["MapApi:Url"]);
+                AvmManager = new AvmManager(_licenseManager, _messagingManager, _loggerFactory.CreateLogger<AvmManager>(), _configuration.GetConnectionString("DefaultConnection"), webhookUri.ToString(), _configuration["MapApi:Url"]);
                 AvmManager.StartAsync(stoppingToken);
 
                 while (!stoppingToken.IsCancellationRequested)

@@ -13,17 +13,17 @@ namespace DorveBex.Common.Commands
     /// </summary>
     public static class AvExecuteCommand
     {
-        public static void ExecuteCommand(AvmDbContext _dbContext, Item item, string command, out string message)
+        public static void ExecuteCommand(AvmDbContext dbContext, Item item, string command, out string message)
         {
             message = string.Empty;
 
             switch (item.Type)
             {
                 case Item.ItemKind.Panel:
-                    ExecutePanelCommand(_dbContext, item, command, out message);
+                    ExecutePanelCommand(dbContext, item, command, out message);
                     break;
                 case Item.ItemKind.Area:
-                    ExecuteAreaCommand(_dbContext, item, command, out message);
+                    ExecuteAreaCommand(dbContext, item, command, out message);
                     break;
                 case Item.ItemKind.Zone:
                     ExecuteZoneCommand(item, command);
@@ -34,10 +34,10 @@ namespace DorveBex.Common.Commands
 
             // Saved once after the whole cascade, so a command that fails partway still persists
             // the flags and timestamps set before the failure.
-            _dbContext.SaveChanges();
+            dbContext.SaveChanges();
             
         }
-        public static void ExecutePanelCommand(AvmDbContext _dbContext, Item item, string command, out string message)
+        public static void ExecutePanelCommand(AvmDbContext dbContext, Item item, string command, out string message)
         {
             message = string.Empty;
 
@@ -49,28 +49,28 @@ namespace DorveBex.Common.Commands
             switch (commandEnum)
             {
                 case PanelCommand.Arm:
-                    Arm(_dbContext, new List<Item> { item }, out message);
+                    Arm(dbContext, new List<Item> { item }, out message);
                     break;
                 case PanelCommand.ArmTimed:
-                    ArmTimed(_dbContext, new List<Item> { item }, out message);
+                    ArmTimed(dbContext, new List<Item> { item }, out message);
                     break;
                 case PanelCommand.ArmForced:
-                    Arm(_dbContext, new List<Item> { item }, out message, true);
+                    Arm(dbContext, new List<Item> { item }, out message, true);
                     break;
                 case PanelCommand.ArmPartial:
                     // Partial arm works on the single item, not a list, because it picks only
                     // children flagged ArmOnPartialArm.
-                    ArmPartial(_dbContext, item, out message);
+                    ArmPartial(dbContext, item, out message);
                     break;
                 case PanelCommand.Disarm:
-                    Disarm(_dbContext, new List<Item> { item });
+                    Disarm(dbContext, new List<Item> { item });
                     break;
                 default:
                     break;
             }
         }
 
-        public static void ExecuteAreaCommand(AvmDbContext _dbContext, Item item, string command, out string message)
+        public static void ExecuteAreaCommand(AvmDbContext dbContext, Item item, string command, out string message)
         {
             message = string.Empty;
 
@@ -80,19 +80,19 @@ namespace DorveBex.Common.Commands
             switch (commandEnum)
             {
                 case AreaCommand.Arm:
-                    Arm(_dbContext, new List<Item> { item }, out message);
+                    Arm(dbContext, new List<Item> { item }, out message);
                     break;
                 case AreaCommand.ArmTimed:
-                    ArmTimed(_dbContext, new List<Item> { item }, out message);
+                    ArmTimed(dbContext, new List<Item> { item }, out message);
                     break;
                 case AreaCommand.ArmForced:
-                    Arm(_dbContext, new List<Item> { item }, out message, true);
+                    Arm(dbContext, new List<Item> { item }, out message, true);
                     break;
                 case AreaCommand.ArmPartial:
-                    ArmPartial(_dbContext, item, out message);
+                    ArmPartial(dbContext, item, out message);
                     break;
                 case AreaCommand.Disarm:
-                    Disarm(_dbContext, new List<Item> { item });
+                    Disarm(dbContext, new List<Item> { item });
                     break;
                 default:
                     break;
@@ -127,7 +127,7 @@ namespace DorveBex.Common.Commands
         /// Recurses down the ParentId tree, one query per item; a leaf with no children returns
         /// true, so recursion ends at zones.
         /// </summary>
-        public static bool Arm(AvmDbContext _dbContext, List<Item> items, out string message, bool forced = false)
+        public static bool Arm(AvmDbContext dbContext, List<Item> items, out string message, bool forced = false)
         {
             bool result = true;
             message = string.Empty;
@@ -137,7 +137,7 @@ namespace DorveBex.Common.Commands
                 // Set before validation, so a refused arm still records the attempt time.
                 item.Properties[Item.PropertyKeys.LastArmCommandTime.ToString()] = DateTime.Now.ToString();
 
-                List<Item> childrenItemList = _dbContext.Items.Where(e => e.ParentId == item.Id).ToList();
+                List<Item> childrenItemList = dbContext.Items.Where(e => e.ParentId == item.Id).ToList();
 
                 // Forced arming inhibits the children flagged Active so they cannot block arming;
                 // otherwise any Active child aborts the whole arm.
@@ -154,7 +154,7 @@ namespace DorveBex.Common.Commands
                     }
                 }
 
-                result = Arm(_dbContext, childrenItemList, out message, forced);
+                result = Arm(dbContext, childrenItemList, out message, forced);
                 if (result == true)
                 {
                     // The parent is marked armed only after every child level armed, so an item is
@@ -173,7 +173,7 @@ namespace DorveBex.Common.Commands
         /// Timed arming only sets Prearmed down the tree; it never sets Armed and has no forced
         /// variant, so any Active child refuses it.
         /// </summary>
-        public static bool ArmTimed(AvmDbContext _dbContext, List<Item> items, out string message)
+        public static bool ArmTimed(AvmDbContext dbContext, List<Item> items, out string message)
         {
             message = string.Empty;
 
@@ -182,7 +182,7 @@ namespace DorveBex.Common.Commands
                 item.Properties[Item.PropertyKeys.LastArmCommandTime.ToString()] = DateTime.Now.ToString();
                 item.Properties[Item.PropertyKeys.LastArmCommandType.ToString()] = AreaCommand.ArmTimed.ToString();
 
-                List<Item> childrenItemList = _dbContext.Items.Where(e => e.ParentId == item.Id).ToList();
+                List<Item> childrenItemList = dbContext.Items.Where(e => e.ParentId == item.Id).ToList();
 
                 // Cannot arm with active zones
                 if (childrenItemList.Any(e => e.Status == Item.StatusType.Active))
@@ -191,7 +191,7 @@ namespace DorveBex.Common.Commands
                     return false;
                 }
                 
-                if (ArmTimed(_dbContext, childrenItemList, out message) == true)
+                if (ArmTimed(dbContext, childrenItemList, out message) == true)
                     item.Prearmed = true;
                 else
                     return false;
@@ -201,7 +201,7 @@ namespace DorveBex.Common.Commands
             }
             return true;
         }
-        public static bool ArmPartial(AvmDbContext _dbContext, Item item, out string message)
+        public static bool ArmPartial(AvmDbContext dbContext, Item item, out string message)
         {
             message = string.Empty;
 
@@ -216,7 +216,7 @@ namespace DorveBex.Common.Commands
                 return true;
             }
 
-            List<Item> childrenItemList = _dbContext.Items.Where(e => e.ParentId == item.Id && e.ArmOnPartialArm == true).ToList();
+            List<Item> childrenItemList = dbContext.Items.Where(e => e.ParentId == item.Id && e.ArmOnPartialArm == true).ToList();
 
             // With no children marked for partial arming there is nothing to arm, so this is
             // reported as a failure rather than a no-op.
@@ -228,7 +228,7 @@ namespace DorveBex.Common.Commands
 
             // Active partial-arm children are inhibited, and the arm is forced, so they do not block.
             childrenItemList.Where(e => e.Status == Item.StatusType.Active).ToList().ForEach(e => e.Inhibited = true);
-            bool result = Arm(_dbContext, childrenItemList, out message, true);
+            bool result = Arm(dbContext, childrenItemList, out message, true);
 
             if (result == true)
                 item.PartialArmed = true;
@@ -241,16 +241,16 @@ namespace DorveBex.Common.Commands
         /// Clears armed, partial and prearmed states and lifts every inhibit through the whole
         /// subtree; Isolated is left as it is.
         /// </summary>
-        public static void Disarm(AvmDbContext _dbContext, List<Item> items)
+        public static void Disarm(AvmDbContext dbContext, List<Item> items)
         {
             foreach (Item item in items)
             {
-                List<Item> childrenItemList = _dbContext.Items.Where(e => e.ParentId == item.Id).ToList();
+                List<Item> childrenItemList = dbContext.Items.Where(e => e.ParentId == item.Id).ToList();
                 item.Armed = item.PartialArmed = item.Prearmed = false;
 
                 childrenItemList.Where(e => e.Inhibited == true).ToList().ForEach(e => e.Inhibited = false);
 
-                Disarm(_dbContext, childrenItemList);
+                Disarm(dbContext, childrenItemList);
             }
         }
     }

@@ -293,7 +293,7 @@ namespace DorveBex.Common.Managers
                     CheckServerConnections();
                     CheckForNewZones();
                     CheckForNewAlarms();
-                    CreateWehooks();
+                    CreateWebhooks();
                     updateAllItems = true;
                     _iterationsCount = 0;
                 }
@@ -425,7 +425,7 @@ namespace DorveBex.Common.Managers
             _dbContext.SaveChanges();
         }
 
-        private void CreateWehooks()
+        private void CreateWebhooks()
         {
             foreach (GalrarelClient client in _galrarelClients)
             {
@@ -1267,10 +1267,10 @@ namespace DorveBex.Common.Managers
             }
 
             //Items that aren't in any map and are deleted from DB.
-            var pos = allMapItems.Where(mapItem => !itemsPresentInAtLeastOneMapGuids.Contains(mapItem.id) &&
+            var deletedItemsNotInAnyMap = allMapItems.Where(mapItem => !itemsPresentInAtLeastOneMapGuids.Contains(mapItem.id) &&
                 (_dbContext.Items.Any(item => item.MapItemGuid == mapItem.id) == false ||
                 _dbContext.Items.Any(item => item.Type == Item.ItemKind.Zone && item.ParentId == 0 && item.MapItemGuid == mapItem.id))).ToList();
-            _mapManager.DeleteItems(pos.Select(e => e.id).ToList());
+            _mapManager.DeleteItems(deletedItemsNotInAnyMap.Select(e => e.id).ToList());
         }
 
         private void UpdateItemsInMap(IEnumerable<IItem> items, string iconBase64 = "")

@@ -86,13 +86,13 @@ namespace DorveBex.Common.Maps
     public void CreateCommands(IEnumerable<KeyValuePair<Guid, Type>> itemTypesCommands)
     {
       // If the menu listing fails, no menus are created.
-      if (_mapClient.GetItemTypeMenuItem(out List<ItemTypeMenuItem> itemTypecommands))
+      if (_mapClient.GetItemTypeMenuItem(out List<ItemTypeMenuItem> itemTypeMenuItems))
       {
         foreach (var itemTypeCommands in itemTypesCommands)
         {
           // A type whose menu exists but is empty counts as having none, so its menu is built
           // again.
-          if (!itemTypecommands.Any(e => e.itemTypeId == itemTypeCommands.Key && e.menuitems.Any()))
+          if (!itemTypeMenuItems.Any(e => e.itemTypeId == itemTypeCommands.Key && e.menuitems.Any()))
             CreateMenuCommands(itemTypeCommands.Key, itemTypeCommands.Value);
         }
       }

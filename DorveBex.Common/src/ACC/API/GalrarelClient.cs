@@ -204,7 +204,7 @@ namespace DorveBex.Common.ACC.API
             CamerasRequestParams camerasData = new CamerasRequestParams()
             {
                 session = WEPToken,
-                verbosity = Vervosity.HIGH.ToString()
+                verbosity = Verbosity.HIGH.ToString()
             };
 
             var response = MakeRequest(HttpMethod.Get, "cameras", System.Text.Json.JsonSerializer.Serialize(camerasData));

@@ -365,7 +365,7 @@ namespace DorveBex.Common.Maps.API
             // Every request carries the current bearer token and asks for text/plain. The caller's
             // extra headers are added after these; a key already in the dictionary, such as
             // "Authorization", makes Add throw.
-            Dictionary<String, String> authotization = new Dictionary<string, string>
+            Dictionary<String, String> authorization = new Dictionary<string, string>
             {
                 { "Authorization", "Bearer " + _sessionToken },
                 { "accept", "text/plain" }
@@ -375,10 +375,10 @@ namespace DorveBex.Common.Maps.API
             {
                 foreach (KeyValuePair<String, String> entry in headers)
                 {
-                    authotization.Add(entry.Key, entry.Value);
+                    authorization.Add(entry.Key, entry.Value);
                 }
             }
-            return _restClient.Request(method, url, data, authotization);
+            return _restClient.Request(method, url, data, authorization);
         }
     }
 }

@@ -139,7 +139,7 @@ namespace DorveBex.Common.ACC.API.Models
     /// Member order fixes the underlying values (HIGH 0, MEDIUM 1, LOW 2), so inserting a member
     /// shifts any stored or compared number.
     /// </summary>
-    public enum Vervosity
+    public enum Verbosity
     {
         HIGH,
         MEDIUM,
